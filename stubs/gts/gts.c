@@ -1,0 +1,320 @@
+/*
+ * 替身（stand-in）：固高 GTS 运动控制卡及其原生 SDK gts.dll。真实板卡与 SDK 不在本机。
+ * 只导出 GoogolGtsCard 调用的 GT_ 函数，按其调用方式写成：
+ *   卡 0~3，每卡 4 轴（轴号 0 起，掩码 1 << axis），一组 16 点数字 IO（输入回环自输出），
+ *   4 路模拟量（ADC 回环自同号 DAC），坐标系 1、2（profile[0]/[1] = X/Y 轴号 + 1）。
+ *   运动匀速（脉冲/秒），读取时按单调时钟推算位置，不开线程。
+ * 返回码：0 成功，1 卡未打开，2 卡号无效，3 轴号无效，5 参数无效（组、通道、坐标系、文件）。
+ */
+#include <math.h>
+#include <stdio.h>
+#include <string.h>
+#include <time.h>
+
+#define AXES 4
+#define SEGS 32
+
+typedef struct { short dimension; short profile[8]; double synVelMax, synAccMax; short evenTime, setOriginFlag; int originPos[8]; } TCrdPrm;
+typedef struct { short homeMode, homeDir; double homeVelH, homeVelL, homeAcc, homeOffset; short escapeStep; } THomePrm;
+typedef struct { double acc, dec, smooth; } TJogPrm;
+typedef struct { double acc, dec, velStart; short smoothTime; } TTrapPrm;
+
+enum { IDLE, TRAP, JOG, HOME, CRD };
+
+/* 插补段：终点（脉冲）、圆心相对段起点的偏移、合成速度、方向（0 = 顺时针）、是否圆弧 */
+typedef struct { double x, y, cx, cy, vel; short dir, arc; } Seg;
+/* 坐标系：X/Y 轴号、维数（0 = 未设置）、缓冲段、起点（GT_CrdStart 时记下） */
+typedef struct { int ax[2], dim, n; Seg seg[SEGS]; double sx, sy; } Crd;
+/* 轴：运动中按 from -> via -> to 在 [t0, t1] 内匀速走完；JOG 以 speed 一直走 */
+typedef struct {
+    int servo, mode, kind, crd, homed;
+    double prf, enc, vel, speed, t0, t1, from, via, to;
+    THomePrm home;
+} Axis;
+typedef struct { int open, dout; double dac[4]; Axis ax[AXES]; Crd crd[2]; } Card;
+
+static Card cards[4];
+
+static double now(void) { struct timespec ts; clock_gettime(CLOCK_MONOTONIC, &ts); return ts.tv_sec + ts.tv_nsec * 1e-9; }
+static int ms(void) { return (int)(long long)(now() * 1000); }
+static Card *card(short n) { return n >= 0 && n < 4 && cards[n].open ? &cards[n] : NULL; }
+
+/* 坐标系轨迹：e 秒时的位置写入 p，返回全程用时 */
+static double crd_at(const Crd *k, double e, double p[2])
+{
+    double sx = k->sx, sy = k->sy, total = 0;
+    p[0] = k->seg[k->n - 1].x; p[1] = k->seg[k->n - 1].y;
+    for (int i = 0; i < k->n; i++) {
+        const Seg *s = &k->seg[i];
+        double cx = sx + s->cx, cy = sy + s->cy, r = hypot(sx - cx, sy - cy), a0 = atan2(sy - cy, sx - cx);
+        double sw = s->dir ? atan2(s->y - cy, s->x - cx) - a0 : a0 - atan2(s->y - cy, s->x - cx);
+        while (s->arc && sw <= 1e-9) sw += 2 * M_PI;
+        double t = (s->arc ? r * sw : hypot(s->x - sx, s->y - sy)) / s->vel, f = (e - total) / t;
+        if (f >= 0 && f < 1) {
+            double a = a0 + (s->dir ? sw : -sw) * f;
+            p[0] = s->arc ? cx + r * cos(a) : sx + (s->x - sx) * f;
+            p[1] = s->arc ? cy + r * sin(a) : sy + (s->y - sy) * f;
+        }
+        total += t; sx = s->x; sy = s->y;
+    }
+    return total;
+}
+
+static double pos_at(Card *c, int i, double t)
+{
+    Axis *a = &c->ax[i];
+    double e = fmax(t - a->t0, 0), p[2];
+    if (a->kind == JOG) return a->from + a->speed * e;
+    if (a->kind == CRD) { crd_at(&c->crd[a->crd], e, p); return p[c->crd[a->crd].ax[1] == i]; }
+    double l1 = fabs(a->via - a->from), l2 = fabs(a->to - a->via), s = (l1 + l2) * fmin(e / (a->t1 - a->t0), 1);
+    return s < l1 ? a->from + copysign(s, a->via - a->from) : a->via + copysign(s - l1, a->to - a->via);
+}
+
+/* 把运动推算到此刻；走完则停下（回零走完记为回零完成） */
+static void sync(Card *c, int i)
+{
+    Axis *a = &c->ax[i];
+    if (a->kind == IDLE) return;
+    double t = now();
+    a->enc = pos_at(c, i, t);
+    if (a->kind != TRAP) a->prf = a->enc;
+    if (t < a->t1) return;
+    if (a->kind == HOME) a->homed = 1;
+    a->kind = IDLE;
+}
+
+static void start(Axis *a, int kind, double via, double to, double secs)
+{
+    a->kind = kind; a->from = a->enc; a->via = via; a->to = to; a->t0 = now(); a->t1 = a->t0 + secs;
+}
+
+static void stop(Card *c, int i) { sync(c, i); c->ax[i].kind = IDLE; c->ax[i].prf = c->ax[i].enc; }
+
+/* 校验卡与 axis 起的 count 个轴并同步它们 */
+static short axes(short cardNo, short axis, short count, Card **pc)
+{
+    Card *c = *pc = card(cardNo);
+    if (!c) return 1;
+    if (axis < 0 || count < 1 || axis + count > AXES) return 3;
+    for (int i = axis; i < axis + count; i++) sync(c, i);
+    return 0;
+}
+
+/* 校验卡与轴掩码 */
+static short masked(short cardNo, int mask, Card **pc)
+{
+    return !(*pc = card(cardNo)) ? 1 : mask & ~((1 << AXES) - 1) ? 3 : 0;
+}
+
+#define AXIS(cardNo, axis) Card *c; short rtn = axes(cardNo, axis, 1, &c); if (rtn) return rtn; Axis *a = &c->ax[axis]
+
+/* ---- 设备管理 ---- */
+short GT_Open(short cardNo, short mode) { if (cardNo < 0 || cardNo >= 4) return 2; cards[cardNo].open = 1; return 0; }
+short GT_Close(short cardNo) { Card *c = card(cardNo); if (!c) return 1; c->open = 0; return 0; }
+short GT_Reset(short cardNo) { Card *c = card(cardNo); if (!c) return 1; memset(c, 0, sizeof *c); c->open = 1; return 0; }
+short GT_GetAxisCount(short cardNo, short *count) { if (!card(cardNo)) return 1; *count = AXES; return 0; }
+
+short GT_LoadCfg(short cardNo, const char *fileName)
+{
+    if (!card(cardNo)) return 1;
+    FILE *f = fopen(fileName, "r");
+    if (!f) return 5;
+    fclose(f);
+    return 0;
+}
+
+/* ---- 轴控制 ---- */
+short GT_AxisOn(short cardNo, short axis) { AXIS(cardNo, axis); a->servo = 1; return 0; }
+short GT_AxisOff(short cardNo, short axis) { AXIS(cardNo, axis); stop(c, axis); a->servo = 0; return 0; }
+short GT_ClrSts(short cardNo, short axis, short count) { Card *c; return axes(cardNo, axis, count, &c); }
+short GT_SetPrfPos(short cardNo, short axis, double pos) { AXIS(cardNo, axis); a->prf = pos; return 0; }
+short GT_SetEncPos(short cardNo, short axis, double pos) { AXIS(cardNo, axis); a->enc = pos; return 0; }
+short GT_SetVel(short cardNo, short axis, double vel) { AXIS(cardNo, axis); a->vel = vel; return 0; }
+short GT_PrfTrap(short cardNo, short axis) { AXIS(cardNo, axis); a->mode = TRAP; return 0; }
+short GT_PrfJog(short cardNo, short axis) { AXIS(cardNo, axis); a->mode = JOG; return 0; }
+/* 加减速参数只校验轴：替身匀速运动 */
+short GT_SetTrapPrm(short cardNo, short axis, TTrapPrm *prm) { Card *c; return axes(cardNo, axis, 1, &c); }
+short GT_SetJogPrm(short cardNo, short axis, TJogPrm *prm) { Card *c; return axes(cardNo, axis, 1, &c); }
+
+short GT_GetPrfPos(short cardNo, short axis, double *pos, short count, int *clock)
+{
+    Card *c; short rtn = axes(cardNo, axis, count, &c);
+    for (int i = 0; !rtn && i < count; i++) pos[i] = c->ax[axis + i].prf;
+    *clock = ms();
+    return rtn;
+}
+
+short GT_GetEncPos(short cardNo, short axis, double *pos, short count, int *clock)
+{
+    Card *c; short rtn = axes(cardNo, axis, count, &c);
+    for (int i = 0; !rtn && i < count; i++) pos[i] = c->ax[axis + i].enc;
+    *clock = ms();
+    return rtn;
+}
+
+short GT_GetSts(short cardNo, short axis, int *status, short count, int *clock)
+{
+    Card *c; short rtn = axes(cardNo, axis, count, &c);
+    for (int i = 0; !rtn && i < count; i++)
+        status[i] = (c->ax[axis + i].servo ? 0x01 : 0) | (c->ax[axis + i].kind != IDLE ? 0x400 : 0);
+    *clock = ms();
+    return rtn;
+}
+
+/* 运动中为最近 1ms 的带符号速度，否则 0 */
+short GT_GetEncVel(short cardNo, short axis, double *vel)
+{
+    AXIS(cardNo, axis);
+    double t = now();
+    *vel = a->kind == IDLE ? 0 : (pos_at(c, axis, t) - pos_at(c, axis, t - 1e-3)) / 1e-3;
+    return 0;
+}
+
+/* 启动掩码内各轴：梯形走到规划位置，JOG 以带符号速度一直走 */
+short GT_Update(short cardNo, int mask)
+{
+    Card *c; short rtn = masked(cardNo, mask, &c);
+    for (int i = 0; !rtn && i < AXES; i++) {
+        Axis *a = &c->ax[i];
+        if (!(mask >> i & 1)) continue;
+        sync(c, i);
+        if (a->mode == JOG) { start(a, JOG, 0, 0, INFINITY); a->speed = a->vel; }
+        else if (a->mode == TRAP && a->vel != 0) start(a, TRAP, a->enc, a->prf, fabs(a->prf - a->enc) / fabs(a->vel));
+        else rtn = 5;
+    }
+    return rtn;
+}
+
+short GT_Stop(short cardNo, int mask, short option)
+{
+    Card *c; short rtn = masked(cardNo, mask, &c);
+    for (int i = 0; !rtn && i < AXES; i++)
+        if (mask >> i & 1) stop(c, i);
+    return rtn;
+}
+
+/* ---- 回零：以 homeVelH 走到原点开关（位于 0），再到 homeOffset；全程至少半秒 ---- */
+short GT_SetHomePrm(short cardNo, short axis, THomePrm *prm) { AXIS(cardNo, axis); a->home = *prm; return 0; }
+
+short GT_GoHome(short cardNo, short axis)
+{
+    AXIS(cardNo, axis);
+    double vel = fabs(a->home.homeVelH), offset = a->home.homeOffset;
+    if (vel == 0) return 5;
+    start(a, HOME, 0, offset, fmax((fabs(a->enc) + fabs(offset)) / vel, 0.5));
+    a->homed = 0;
+    return 0;
+}
+
+short GT_GetHomeStatus(short cardNo, short axis, short *status) { AXIS(cardNo, axis); *status = (short)a->homed; return 0; }
+
+/* ---- IO：数字量一组（type 0）16 点，输入回环自输出；模拟量 4 路，ADC 回环自同号 DAC ---- */
+short GT_GetDo(short cardNo, short doType, int *doValue)
+{
+    Card *c = card(cardNo);
+    if (!c) return 1;
+    if (doType != 0) return 5;
+    *doValue = c->dout;
+    return 0;
+}
+
+short GT_GetDi(short cardNo, short diType, int *diValue) { return GT_GetDo(cardNo, diType, diValue); }
+
+short GT_SetDoBit(short cardNo, short doType, short bitNo, short value)
+{
+    Card *c = card(cardNo);
+    if (!c) return 1;
+    if (doType != 0 || bitNo < 0 || bitNo >= 16) return 5;
+    c->dout = value ? c->dout | 1 << bitNo : c->dout & ~(1 << bitNo);
+    return 0;
+}
+
+/* 模拟量：校验卡与通道，返回该卡（失败时返回 NULL 并写错误码） */
+static Card *analog(short cardNo, short channel, short count, short *rtn)
+{
+    Card *c = card(cardNo);
+    *rtn = !c ? 1 : channel < 0 || count < 1 || channel + count > 4 ? 5 : 0;
+    return *rtn ? NULL : c;
+}
+
+short GT_SetDac(short cardNo, short channel, double *value, short count)
+{
+    short rtn; Card *c = analog(cardNo, channel, count, &rtn);
+    if (c) memcpy(&c->dac[channel], value, count * sizeof *value);
+    return rtn;
+}
+
+short GT_GetAdc(short cardNo, short channel, double *value, short count, int *clock)
+{
+    short rtn; Card *c = analog(cardNo, channel, count, &rtn);
+    if (c) memcpy(value, &c->dac[channel], count * sizeof *value);
+    *clock = ms();
+    return rtn;
+}
+
+/* ---- 插补 ---- */
+static Crd *crd(short cardNo, short crdNo, short *rtn)
+{
+    Card *c = card(cardNo);
+    *rtn = !c ? 1 : crdNo < 1 || crdNo > 2 ? 5 : 0;
+    return *rtn ? NULL : &c->crd[crdNo - 1];
+}
+
+short GT_SetCrdPrm(short cardNo, short crdNo, TCrdPrm *crdPrm)
+{
+    short rtn; Crd *k = crd(cardNo, crdNo, &rtn);
+    if (!k) return rtn;
+    if (crdPrm->dimension != 2 || crdPrm->profile[0] == crdPrm->profile[1]) return 5;
+    for (int i = 0; i < 2; i++)
+        if (crdPrm->profile[i] < 1 || crdPrm->profile[i] > AXES) return 3;
+    k->ax[0] = crdPrm->profile[0] - 1; k->ax[1] = crdPrm->profile[1] - 1; k->dim = 2;
+    return 0;
+}
+
+short GT_CrdClear(short cardNo, short crdNo, short fifo)
+{
+    short rtn; Crd *k = crd(cardNo, crdNo, &rtn);
+    if (!k) return rtn;
+    if (fifo != 0) return 5;
+    k->n = 0;
+    return 0;
+}
+
+static short add(short cardNo, short crdNo, Seg seg, short fifo)
+{
+    short rtn; Crd *k = crd(cardNo, crdNo, &rtn);
+    if (!k) return rtn;
+    if (!k->dim || fifo != 0 || seg.vel <= 0 || k->n == SEGS) return 5;
+    k->seg[k->n++] = seg;
+    return 0;
+}
+
+short GT_LnXY(short cardNo, short crdNo, int x, int y, double synVel, double synAcc, double velEnd, short fifo)
+{
+    return add(cardNo, crdNo, (Seg){ x, y, 0, 0, synVel, 0, 0 }, fifo);
+}
+
+short GT_ArcXYC(short cardNo, short crdNo, int x, int y, double xCenter, double yCenter, short dir,
+    double synVel, double synAcc, double velEnd, short fifo)
+{
+    return add(cardNo, crdNo, (Seg){ x, y, xCenter, yCenter, synVel, dir, 1 }, fifo);
+}
+
+/* 掩码第 crd-1 位：从 X/Y 当前位置起执行缓冲段 */
+short GT_CrdStart(short cardNo, short mask, short option)
+{
+    Card *c = card(cardNo);
+    if (!c) return 1;
+    if (mask == 0 || mask & ~3) return 5;
+    for (int n = 0; n < 2; n++) {
+        Crd *k = &c->crd[n];
+        double p[2];
+        if (!(mask >> n & 1)) continue;
+        if (k->n == 0) return 5;
+        sync(c, k->ax[0]); sync(c, k->ax[1]);
+        k->sx = c->ax[k->ax[0]].enc; k->sy = c->ax[k->ax[1]].enc;
+        double secs = crd_at(k, 0, p);
+        for (int j = 0; j < 2; j++) { start(&c->ax[k->ax[j]], CRD, 0, 0, secs); c->ax[k->ax[j]].crd = n; }
+    }
+    return 0;
+}
