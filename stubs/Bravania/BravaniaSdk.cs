@@ -1,6 +1,5 @@
 // 替身（stand-in）：BRAVANIA 主机 SDK。真实 SDK 不在本机，也无注册源提供。
 // 只含本插件各文件调用或实现的类型与成员，接口按 GoogolGtsCard 自身的分段注释与名称拆分。
-using System.Text.Json.Serialization;
 using BRAVANIA.Motion.Enums;
 using BRAVANIA.Motion.Models;
 using BRAVANIA.Motion.Requests;
@@ -113,7 +112,7 @@ namespace BRAVANIA.Motion.Models
     {
         public int Index { get; set; }
         public string Name { get; set; } = string.Empty;
-        [JsonIgnore] public AxisParam Param { get; set; } = new();
+        public AxisParam Param { get; set; } = new();
         public MotionStatus Status { get; set; }
         public double PositionMm { get; set; }
         public double SpeedMmPerSec { get; set; }
@@ -168,16 +167,7 @@ namespace BRAVANIA.Motion.Requests
 
 namespace BRAVANIA.Motion.Abstractions
 {
-    public interface IAxis
-    {
-        int Index { get; }
-        string Name { get; }
-        MotionStatus Status { get; }
-        double PositionMm { get; }
-        double SpeedMmPerSec { get; }
-        bool IsServoOn { get; }
-        bool IsMoving { get; }
-    }
+    public interface IAxis { }
 
     public interface IDiPort { }
     public interface IDoPort { }

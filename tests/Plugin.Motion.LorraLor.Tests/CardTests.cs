@@ -164,10 +164,10 @@ public class CardTests
         card.JogMove(0, 0, 30, 0, 0);
         Thread.Sleep(20);
         card.RefreshAxes();
-        var axis = card.Axes[0];
+        var axis = (AxisState)card.Axes[0];
         Assert.True(axis.IsMoving && axis.IsServoOn);
         Assert.Equal(30, axis.SpeedMmPerSec, 1);
-        Assert.Equal(MotionStatus.Homed, card.Axes[1].Status);
+        Assert.Equal(MotionStatus.Homed, ((AxisState)card.Axes[1]).Status);
         card.AxisStop(0, 0);
         card.RefreshAxis(0);
         Assert.False(axis.IsMoving);
@@ -243,7 +243,7 @@ public class CardTests
         card.ApplyAxisParams(axisParams);
         Assert.Equal(1000, card.PulseEquiv);
         Assert.Equal(0, card.Initialize());
-        Assert.Equal(("X", "Axis1"), (card.Axes[0].Name, card.Axes[1].Name));
+        Assert.Equal(["X", "Axis1", "Axis2", "Axis3"], card.Axes.Cast<AxisState>().Select(axis => axis.Name));
         card.ApplyAxisParams(axisParams);
         Assert.Equal(500, card.PulseEquiv);
     }
