@@ -136,21 +136,17 @@ short GT_PrfJog(short cardNo, short axis) { AXIS(cardNo, axis); a->mode = JOG; r
 short GT_SetTrapPrm(short cardNo, short axis, TTrapPrm *prm) { Card *c; return axes(cardNo, axis, 1, &c); }
 short GT_SetJogPrm(short cardNo, short axis, TJogPrm *prm) { Card *c; return axes(cardNo, axis, 1, &c); }
 
-short GT_GetPrfPos(short cardNo, short axis, double *pos, short count, int *clock)
+/* 读 axis 起 count 个轴的规划位置（encoder = 0）或编码器位置（encoder = 1） */
+static short positions(short cardNo, short axis, double *pos, short count, int *clock, int encoder)
 {
     Card *c; short rtn = axes(cardNo, axis, count, &c);
-    for (int i = 0; !rtn && i < count; i++) pos[i] = c->ax[axis + i].prf;
+    for (int i = 0; !rtn && i < count; i++) pos[i] = encoder ? c->ax[axis + i].enc : c->ax[axis + i].prf;
     *clock = ms();
     return rtn;
 }
 
-short GT_GetEncPos(short cardNo, short axis, double *pos, short count, int *clock)
-{
-    Card *c; short rtn = axes(cardNo, axis, count, &c);
-    for (int i = 0; !rtn && i < count; i++) pos[i] = c->ax[axis + i].enc;
-    *clock = ms();
-    return rtn;
-}
+short GT_GetPrfPos(short cardNo, short axis, double *pos, short count, int *clock) { return positions(cardNo, axis, pos, count, clock, 0); }
+short GT_GetEncPos(short cardNo, short axis, double *pos, short count, int *clock) { return positions(cardNo, axis, pos, count, clock, 1); }
 
 short GT_GetSts(short cardNo, short axis, int *status, short count, int *clock)
 {
