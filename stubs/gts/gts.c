@@ -39,6 +39,14 @@ static double now(void) { struct timespec ts; clock_gettime(CLOCK_MONOTONIC, &ts
 static int ms(void) { return (int)(long long)(now() * 1000); }
 static Card *card(short n) { return n >= 0 && n < 4 && cards[n].open ? &cards[n] : NULL; }
 
+/* 校验卡（未打开写 1）与组、通道、坐标系等参数（bad 为真写 5）；成功返回该卡，否则 NULL */
+static Card *checked(short cardNo, int bad, short *rtn)
+{
+    Card *c = card(cardNo);
+    *rtn = !c ? 1 : bad ? 5 : 0;
+    return *rtn ? NULL : c;
+}
+
 /* 坐标系轨迹：e 秒时的位置写入 p，返回全程用时 */
 static double crd_at(const Crd *k, double e, double p[2])
 {
@@ -207,30 +215,24 @@ short GT_GetHomeStatus(short cardNo, short axis, short *status) { AXIS(cardNo, a
 /* ---- IO：数字量一组（type 0）16 点，输入回环自输出；模拟量 4 路，ADC 回环自同号 DAC ---- */
 short GT_GetDo(short cardNo, short doType, int *doValue)
 {
-    Card *c = card(cardNo);
-    if (!c) return 1;
-    if (doType != 0) return 5;
-    *doValue = c->dout;
-    return 0;
+    short rtn; Card *c = checked(cardNo, doType != 0, &rtn);
+    if (c) *doValue = c->dout;
+    return rtn;
 }
 
 short GT_GetDi(short cardNo, short diType, int *diValue) { return GT_GetDo(cardNo, diType, diValue); }
 
 short GT_SetDoBit(short cardNo, short doType, short bitNo, short value)
 {
-    Card *c = card(cardNo);
-    if (!c) return 1;
-    if (doType != 0 || bitNo < 0 || bitNo >= 16) return 5;
-    c->dout = value ? c->dout | 1 << bitNo : c->dout & ~(1 << bitNo);
-    return 0;
+    short rtn; Card *c = checked(cardNo, doType != 0 || bitNo < 0 || bitNo >= 16, &rtn);
+    if (c) c->dout = value ? c->dout | 1 << bitNo : c->dout & ~(1 << bitNo);
+    return rtn;
 }
 
-/* 模拟量：校验卡与通道，返回该卡（失败时返回 NULL 并写错误码） */
+/* 模拟量：校验卡与 channel 起的 count 个通道 */
 static Card *analog(short cardNo, short channel, short count, short *rtn)
 {
-    Card *c = card(cardNo);
-    *rtn = !c ? 1 : channel < 0 || count < 1 || channel + count > 4 ? 5 : 0;
-    return *rtn ? NULL : c;
+    return checked(cardNo, channel < 0 || count < 1 || channel + count > 4, rtn);
 }
 
 short GT_SetDac(short cardNo, short channel, double *value, short count)
@@ -251,9 +253,8 @@ short GT_GetAdc(short cardNo, short channel, double *value, short count, int *cl
 /* ---- 插补 ---- */
 static Crd *crd(short cardNo, short crdNo, short *rtn)
 {
-    Card *c = card(cardNo);
-    *rtn = !c ? 1 : crdNo < 1 || crdNo > 2 ? 5 : 0;
-    return *rtn ? NULL : &c->crd[crdNo - 1];
+    Card *c = checked(cardNo, crdNo < 1 || crdNo > 2, rtn);
+    return c ? &c->crd[crdNo - 1] : NULL;
 }
 
 short GT_SetCrdPrm(short cardNo, short crdNo, TCrdPrm *crdPrm)
