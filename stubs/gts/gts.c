@@ -96,7 +96,8 @@ static void start(Axis *a, int kind, double via, double to, double secs)
     a->kind = kind; a->from = a->enc; a->via = via; a->to = to; a->t0 = now(); a->t1 = a->t0 + secs;
 }
 
-static void stop(Card *c, int i) { sync(c, i); c->ax[i].kind = IDLE; c->ax[i].prf = c->ax[i].enc; }
+/* 停在已推算到此刻的位置 */
+static void stop(Axis *a) { a->kind = IDLE; a->prf = a->enc; }
 
 /* 校验卡与 axis 起的 count 个轴并同步它们 */
 static short axes(short cardNo, short axis, short count, Card **pc)
@@ -133,7 +134,7 @@ short GT_LoadCfg(short cardNo, const char *fileName)
 
 /* ---- 轴控制 ---- */
 short GT_AxisOn(short cardNo, short axis) { AXIS(cardNo, axis); a->servo = 1; return 0; }
-short GT_AxisOff(short cardNo, short axis) { AXIS(cardNo, axis); stop(c, axis); a->servo = 0; return 0; }
+short GT_AxisOff(short cardNo, short axis) { AXIS(cardNo, axis); stop(a); a->servo = 0; return 0; }
 short GT_ClrSts(short cardNo, short axis, short count) { Card *c; return axes(cardNo, axis, count, &c); }
 short GT_SetPrfPos(short cardNo, short axis, double pos) { AXIS(cardNo, axis); a->prf = pos; return 0; }
 short GT_SetEncPos(short cardNo, short axis, double pos) { AXIS(cardNo, axis); a->enc = pos; return 0; }
@@ -193,7 +194,7 @@ short GT_Stop(short cardNo, int mask, short option)
 {
     Card *c; short rtn = masked(cardNo, mask, &c);
     for (int i = 0; !rtn && i < AXES; i++)
-        if (mask >> i & 1) stop(c, i);
+        if (mask >> i & 1) { sync(c, i); stop(&c->ax[i]); }
     return rtn;
 }
 
