@@ -161,7 +161,7 @@ short GT_GetSts(short cardNo, short axis, int *status, short count, int *clock)
 {
     Card *c; short rtn = axes(cardNo, axis, count, &c);
     for (int i = 0; !rtn && i < count; i++)
-        status[i] = (c->ax[axis + i].servo ? 0x01 : 0) | (c->ax[axis + i].kind != IDLE ? 0x400 : 0);
+        status[i] = (c->ax[axis + i].servo ? 0x200 : 0) | (c->ax[axis + i].kind != IDLE ? 0x400 : 0);
     *clock = ms();
     return rtn;
 }

@@ -133,7 +133,9 @@ public class CardTests
         Assert.Equal(0, card.GetServo(2, out var servo));
         Assert.Equal(0, card.GetAxisStatus(2, out var raw));
         Assert.Equal((1, GTS.STS_AXIS_ENABLE), (servo, raw));
-        Assert.Equal(MotionStatus.PositiveLimit | MotionStatus.ServoAlarm, card.NormalizeAxisStatus(2, 0x02 | 0x40));
+        card.HomeMove(2, 0, 0, 0, 0, 0, 0);
+        Assert.Equal(MotionStatus.NegativeLimit, card.NormalizeAxisStatus(2, 0x40));
+        Assert.Equal(MotionStatus.ServoAlarm | MotionStatus.PositiveLimit | MotionStatus.EStop, card.NormalizeAxisStatus(2, 0x02 | 0x20 | 0x100));
         Assert.Equal(0, card.ClearAxisError(2));
         Assert.Equal(3, card.ClearAxisError(7));
         card.SetServo(2, 0);

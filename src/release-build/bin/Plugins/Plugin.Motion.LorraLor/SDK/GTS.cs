@@ -14,13 +14,13 @@ public static class GTS
     private const string DLL_NAME = "gts.dll";
 
     // 状态位掩码（GT_SR_ 系列）
-    public const int STS_AXIS_ENABLE    = 0x01;
+    public const int STS_AXIS_ENABLE    = 0x200;
     public const int STS_AXIS_MOVING    = 0x400;
     public const int STS_AXIS_ALARM     = 0x02;
     public const int STS_AXIS_PEL       = 0x20;
     public const int STS_AXIS_MEL       = 0x40;
     public const int STS_AXIS_HOME      = 0x10;
-    public const int STS_AXIS_EMG       = 0x04;
+    public const int STS_AXIS_EMG       = 0x100;
 
     #region 设备管理
 
