@@ -1,7 +1,7 @@
 /*
  * 替身（stand-in）：固高 GTS 运动控制卡及其原生 SDK gts.dll。真实板卡与 SDK 不在本机。
  * 只导出 GoogolGtsCard 调用的 GT_ 函数，按其调用方式写成：
- *   卡 0~3，每卡 4 轴（轴号 0 起，掩码 1 << axis），一组 16 点数字 IO（输入回环自输出），
+ *   卡 0~3，每卡 4 轴（轴号 1 起，掩码第 axis-1 位），一组 16 点数字 IO（输入回环自输出），
  *   4 路模拟量（ADC 回环自同号 DAC），坐标系 1、2（profile[0]/[1] = X/Y 轴号 + 1）。
  *   运动匀速（脉冲/秒），读取时按单调时钟推算位置，不开线程。
  * 返回码：0 成功，1 卡未打开，2 卡号无效，3 轴号无效，5 参数无效（组、通道、坐标系、文件）。
@@ -104,8 +104,8 @@ static short axes(short cardNo, short axis, short count, Card **pc)
 {
     Card *c = *pc = card(cardNo);
     if (!c) return 1;
-    if (axis < 0 || count < 1 || axis + count > AXES) return 3;
-    for (int i = axis; i < axis + count; i++) sync(c, i);
+    if (axis < 1 || count < 1 || axis + count > AXES + 1) return 3;
+    for (int i = axis - 1; i < axis - 1 + count; i++) sync(c, i);
     return 0;
 }
 
@@ -115,7 +115,7 @@ static short masked(short cardNo, int mask, Card **pc)
     return !(*pc = card(cardNo)) ? 1 : mask & ~((1 << AXES) - 1) ? 3 : 0;
 }
 
-#define AXIS(cardNo, axis) Card *c; short rtn = axes(cardNo, axis, 1, &c); if (rtn) return rtn; Axis *a = &c->ax[axis]
+#define AXIS(cardNo, axis) Card *c; short rtn = axes(cardNo, axis, 1, &c); if (rtn) return rtn; Axis *a = &c->ax[axis - 1]
 
 /* ---- 设备管理 ---- */
 short GT_Open(short cardNo, short mode) { if (cardNo < 0 || cardNo >= 4) return 2; cards[cardNo].open = 1; return 0; }
@@ -149,7 +149,7 @@ short GT_SetJogPrm(short cardNo, short axis, TJogPrm *prm) { Card *c; return axe
 static short positions(short cardNo, short axis, double *pos, short count, int *clock, int encoder)
 {
     Card *c; short rtn = axes(cardNo, axis, count, &c);
-    for (int i = 0; !rtn && i < count; i++) pos[i] = encoder ? c->ax[axis + i].enc : c->ax[axis + i].prf;
+    for (int i = 0; !rtn && i < count; i++) pos[i] = encoder ? c->ax[axis - 1 + i].enc : c->ax[axis - 1 + i].prf;
     *clock = ms();
     return rtn;
 }
@@ -161,7 +161,7 @@ short GT_GetSts(short cardNo, short axis, int *status, short count, int *clock)
 {
     Card *c; short rtn = axes(cardNo, axis, count, &c);
     for (int i = 0; !rtn && i < count; i++)
-        status[i] = (c->ax[axis + i].servo ? 0x200 : 0) | (c->ax[axis + i].kind != IDLE ? 0x400 : 0);
+        status[i] = (c->ax[axis - 1 + i].servo ? 0x200 : 0) | (c->ax[axis - 1 + i].kind != IDLE ? 0x400 : 0);
     *clock = ms();
     return rtn;
 }
@@ -171,7 +171,7 @@ short GT_GetEncVel(short cardNo, short axis, double *vel)
 {
     AXIS(cardNo, axis);
     double t = now();
-    *vel = a->kind == IDLE ? 0 : (pos_at(c, axis, t) - pos_at(c, axis, t - 1e-3)) / 1e-3;
+    *vel = a->kind == IDLE ? 0 : (pos_at(c, axis - 1, t) - pos_at(c, axis - 1, t - 1e-3)) / 1e-3;
     return 0;
 }
 

@@ -158,7 +158,7 @@ namespace Plugin.Motion.LorraLor.Drivers
             if (!_initialized) return -1;
             try
             {
-                var axis = (short)axisNo;
+                var axis = (short)(axisNo + 1); // SDK 轴号从 1 开始，掩码第 axisNo 位
                 _logger?.Debug($"[LorraLor] 轴{axisNo} 绝对运动 -> {position}mm");
 
                 // 设置轴为梯形运动模式
@@ -195,7 +195,7 @@ namespace Plugin.Motion.LorraLor.Drivers
             if (!_initialized) return -1;
             try
             {
-                var axis = (short)axisNo;
+                var axis = (short)(axisNo + 1);
                 _logger?.Debug($"[LorraLor] 轴{axisNo} 相对运动 -> {distance}mm");
 
                 // 获取当前位置
@@ -228,7 +228,7 @@ namespace Plugin.Motion.LorraLor.Drivers
             if (!_initialized) return -1;
             try
             {
-                var axis = (short)axisNo;
+                var axis = (short)(axisNo + 1);
                 _logger?.Debug($"[LorraLor] 轴{axisNo} JOG运动, 速度={maxVelocity}mm/s");
 
                 // 设置Jog模式
@@ -272,7 +272,7 @@ namespace Plugin.Motion.LorraLor.Drivers
             if (!_initialized) return -1;
             try
             {
-                var axis = (short)axisNo;
+                var axis = (short)(axisNo + 1);
 
                 // 模式 0（当前位置）：软件置零，不发送运动命令
                 if (mode == 0)
@@ -491,7 +491,7 @@ namespace Plugin.Motion.LorraLor.Drivers
                 {
                     var axisNo = axes[i];
                     if (axisNo < 0 || axisNo >= AxisCount) return -1;
-                    var axis = (short)axisNo;
+                    var axis = (short)(axisNo + 1);
 
                     // 设置轴为梯形运动模式
                     var rtn = GTS.GT_PrfTrap(_cardNo, axis);
@@ -550,7 +550,7 @@ namespace Plugin.Motion.LorraLor.Drivers
                 {
                     var axisNo = axes[i];
                     if (axisNo < 0 || axisNo >= AxisCount) return -1;
-                    var axis = (short)axisNo;
+                    var axis = (short)(axisNo + 1);
 
                     // 获取当前位置，计算绝对目标
                     double curPos = 0;
@@ -597,7 +597,7 @@ namespace Plugin.Motion.LorraLor.Drivers
             if (!_initialized) return -1;
             try
             {
-                var axis = (short)axisNo;
+                var axis = (short)(axisNo + 1);
                 int sts = 0;
                 var rtn = GTS.GT_GetSts(_cardNo, axis, out sts);
                 // bit 10 = 0 表示已停止（返回 1），bit 10 = 1 表示正在运动中（返回 0）
@@ -613,7 +613,7 @@ namespace Plugin.Motion.LorraLor.Drivers
             if (!_initialized) return -1;
             try
             {
-                var axis = (short)axisNo;
+                var axis = (short)(axisNo + 1);
                 return GTS.GT_GetSts(_cardNo, axis, out status);
             }
             catch { return -1; }
@@ -638,7 +638,7 @@ namespace Plugin.Motion.LorraLor.Drivers
             if (!_initialized) return -1;
             try
             {
-                var axis = (short)axisNo;
+                var axis = (short)(axisNo + 1);
                 double actPos = 0;
                 int clock = 0;
                 var rtn = GTS.GT_GetEncPos(_cardNo, axis, out actPos, 1, out clock);
@@ -653,7 +653,7 @@ namespace Plugin.Motion.LorraLor.Drivers
             if (!_initialized) return -1;
             try
             {
-                var axis = (short)axisNo;
+                var axis = (short)(axisNo + 1);
                 var targetPulse = position * PulseEquiv;
                 // 1. 复位编码器计数
                 GTS.GT_SetEncPos(_cardNo, axis, targetPulse);
@@ -669,7 +669,7 @@ namespace Plugin.Motion.LorraLor.Drivers
             if (!_initialized) return -1;
             try
             {
-                var axis = (short)axisNo;
+                var axis = (short)(axisNo + 1);
                 var rtn = GTS.GT_GetEncVel(_cardNo, axis, out double _speedPulse);
                 speed = _speedPulse / PulseEquiv;
                 return rtn;
@@ -682,7 +682,7 @@ namespace Plugin.Motion.LorraLor.Drivers
             if (!_initialized) return -1;
             try
             {
-                var axis = (short)axisNo;
+                var axis = (short)(axisNo + 1);
                 _logger?.Debug($"[LorraLor] 轴{axisNo} 伺服使能: {status}");
                 GTS.GT_ClrSts(_cardNo, axis, 1);
                 var rtn = status > 0 ? GTS.GT_AxisOn(_cardNo, axis) : GTS.GT_AxisOff(_cardNo, axis);
@@ -697,7 +697,7 @@ namespace Plugin.Motion.LorraLor.Drivers
             if (!_initialized) return -1;
             try
             {
-                var axis = (short)axisNo;
+                var axis = (short)(axisNo + 1);
                 _logger?.Debug($"[LorraLor] 轴{axisNo} 清除错误状态");
                 return GTS.GT_ClrSts(_cardNo, axis, 1);
             }
@@ -710,7 +710,7 @@ namespace Plugin.Motion.LorraLor.Drivers
             if (!_initialized) return -1;
             try
             {
-                var axis = (short)axisNo;
+                var axis = (short)(axisNo + 1);
                 var rtn = GTS.GT_GetSts(_cardNo, axis, out int sts);
                 status = (sts & 0x200) == 0 ? 0 : 1;
                 return rtn;
@@ -821,7 +821,7 @@ namespace Plugin.Motion.LorraLor.Drivers
             if (!_initialized) return -1;
             try
             {
-                var axis = (short)axisNo;
+                var axis = (short)(axisNo + 1);
                 var rtn = GTS.GT_GetPrfPos(_cardNo, axis, out double _prfPulse, 1, out int _);
                 position = _prfPulse / PulseEquiv;
                 return rtn;
@@ -847,7 +847,7 @@ namespace Plugin.Motion.LorraLor.Drivers
             if (!_initialized) return -1;
             try
             {
-                var axis = (short)axisNo;
+                var axis = (short)(axisNo + 1);
                 var rtn = GTS.GT_GetHomeStatus(_cardNo, axis, out short sdkStatus);
                 status = sdkStatus;
                 return rtn;
