@@ -3,7 +3,7 @@
  * 只导出 GoogolGtsCard 调用的 GT_ 函数，按其调用方式写成：
  *   卡 0~3，每卡 4 轴（轴号 1 起，掩码第 axis-1 位），一组 16 点数字 IO（输入回环自输出），
  *   4 路模拟量（ADC 回环自同号 DAC），坐标系 1、2（profile[0]/[1] = X/Y 轴号 + 1）。
- *   运动匀速（脉冲/秒），读取时按单调时钟推算位置，不开线程。
+ *   运动匀速（脉冲/秒），平滑停止按最近设置的减速度减到 0，急停当场停下；读取时按单调时钟推算位置，不开线程。
  * 返回码：0 成功，1 卡未打开，2 卡号无效，3 轴号无效，5 参数无效（组、通道、坐标系、文件）。
  */
 #include <math.h>
@@ -19,16 +19,16 @@ typedef struct { short homeMode, homeDir; double homeVelH, homeVelL, homeAcc, ho
 typedef struct { double acc, dec, smooth; } TJogPrm;
 typedef struct { double acc, dec, velStart; short smoothTime; } TTrapPrm;
 
-enum { IDLE, TRAP, JOG, HOME, CRD };
+enum { IDLE, TRAP, JOG, HOME, CRD, STOP };
 
 /* 插补段：终点（脉冲）、圆心相对段起点的偏移、合成速度、方向（0 = 顺时针）、是否圆弧 */
 typedef struct { double x, y, cx, cy, vel; short dir, arc; } Seg;
 /* 坐标系：X/Y 轴号、维数（0 = 未设置）、缓冲段、起点（GT_CrdStart 时记下） */
 typedef struct { int ax[2], dim, n; Seg seg[SEGS]; double sx, sy; } Crd;
-/* 轴：运动中按 from -> via -> to 在 [t0, t1] 内匀速走完；JOG 以 speed 一直走 */
+/* 轴：运动中按 from -> via -> to 在 [t0, t1] 内匀速走完；JOG 以 speed 一直走；STOP 从 speed 以 dec 减到 0 */
 typedef struct {
     int servo, mode, kind, crd, homed;
-    double prf, enc, vel, speed, t0, t1, from, via, to;
+    double prf, enc, vel, dec, speed, t0, t1, from, via, to;
     THomePrm home;
 } Axis;
 typedef struct { int open, dout; double dac[4]; Axis ax[AXES]; Crd crd[2]; } Card;
@@ -73,6 +73,7 @@ static double pos_at(Card *c, int i, double t)
     Axis *a = &c->ax[i];
     double e = fmax(t - a->t0, 0), p[2];
     if (a->kind == JOG) return a->from + a->speed * e;
+    if (a->kind == STOP) { e = fmin(e, a->t1 - a->t0); return a->from + a->speed * e - copysign(a->dec * e * e / 2, a->speed); }
     if (a->kind == CRD) { crd_at(&c->crd[a->crd], e, p); return p[c->crd[a->crd].ax[1] == i]; }
     double l1 = fabs(a->via - a->from), l2 = fabs(a->to - a->via), s = (l1 + l2) * fmin(e / (a->t1 - a->t0), 1);
     return s < l1 ? a->from + copysign(s, a->via - a->from) : a->via + copysign(s - l1, a->to - a->via);
@@ -141,9 +142,9 @@ short GT_SetEncPos(short cardNo, short axis, double pos) { AXIS(cardNo, axis); a
 short GT_SetVel(short cardNo, short axis, double vel) { AXIS(cardNo, axis); a->vel = vel; return 0; }
 short GT_PrfTrap(short cardNo, short axis) { AXIS(cardNo, axis); a->mode = TRAP; return 0; }
 short GT_PrfJog(short cardNo, short axis) { AXIS(cardNo, axis); a->mode = JOG; return 0; }
-/* 加减速参数只校验轴：替身匀速运动 */
-short GT_SetTrapPrm(short cardNo, short axis, TTrapPrm *prm) { Card *c; return axes(cardNo, axis, 1, &c); }
-short GT_SetJogPrm(short cardNo, short axis, TJogPrm *prm) { Card *c; return axes(cardNo, axis, 1, &c); }
+/* 加减速参数只记下减速度（平滑停止用）：替身匀速运动 */
+short GT_SetTrapPrm(short cardNo, short axis, TTrapPrm *prm) { AXIS(cardNo, axis); a->dec = prm->dec; return 0; }
+short GT_SetJogPrm(short cardNo, short axis, TJogPrm *prm) { AXIS(cardNo, axis); a->dec = prm->dec; return 0; }
 
 /* 读 axis 起 count 个轴的规划位置（encoder = 0）或编码器位置（encoder = 1） */
 static short positions(short cardNo, short axis, double *pos, short count, int *clock, int encoder)
@@ -167,13 +168,9 @@ short GT_GetSts(short cardNo, short axis, int *status, short count, int *clock)
 }
 
 /* 运动中为最近 1ms 的带符号速度，否则 0 */
-short GT_GetEncVel(short cardNo, short axis, double *vel)
-{
-    AXIS(cardNo, axis);
-    double t = now();
-    *vel = a->kind == IDLE ? 0 : (pos_at(c, axis - 1, t) - pos_at(c, axis - 1, t - 1e-3)) / 1e-3;
-    return 0;
-}
+static double vel_at(Card *c, int i, double t) { return c->ax[i].kind == IDLE ? 0 : (pos_at(c, i, t) - pos_at(c, i, t - 1e-3)) / 1e-3; }
+
+short GT_GetEncVel(short cardNo, short axis, double *vel) { AXIS(cardNo, axis); *vel = vel_at(c, axis - 1, now()); return 0; }
 
 /* 启动掩码内各轴：梯形走到规划位置，JOG 以带符号速度一直走 */
 short GT_Update(short cardNo, int mask)
@@ -190,11 +187,18 @@ short GT_Update(short cardNo, int mask)
     return rtn;
 }
 
+/* option 第 i 位为 1 急停（当场停下），为 0 平滑停止（以减速度减到 0；无减速度则当场停下） */
 short GT_Stop(short cardNo, int mask, short option)
 {
     Card *c; short rtn = masked(cardNo, mask, &c);
-    for (int i = 0; !rtn && i < AXES; i++)
-        if (mask >> i & 1) { sync(c, i); stop(&c->ax[i]); }
+    for (int i = 0; !rtn && i < AXES; i++) {
+        Axis *a = &c->ax[i];
+        if (!(mask >> i & 1)) continue;
+        sync(c, i);
+        double v = vel_at(c, i, now());
+        if (option >> i & 1 || v == 0 || a->dec <= 0) stop(a);
+        else { start(a, STOP, 0, 0, fabs(v) / a->dec); a->speed = v; }
+    }
     return rtn;
 }
 

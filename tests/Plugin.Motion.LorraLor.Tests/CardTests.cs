@@ -91,11 +91,11 @@ public class CardTests
         Assert.Equal(0, card.GetSpeed(1, out var speed));
         Assert.Equal(-50, speed, 1);
         Assert.Equal(0, card.AxisStop(1, 0));
-        Assert.Equal((1, 0), (Done(card, 1), Done(card, 2)));
+        Assert.Equal((0, 0), (Done(card, 1), Done(card, 2))); // 平滑停止：仍在减速
         Assert.Equal(0, card.AxisEStop(2, 0));
         Assert.Equal((1, 0), (Done(card, 2), Done(card, 3)));
         Assert.Equal(0, card.EmergencyStopAll());
-        Assert.Equal(1, Done(card, 3));
+        Assert.Equal((1, 1), (Done(card, 1), Done(card, 3)));
         card.GetSpeed(1, out speed);
         Assert.Equal(0, speed);
     }
@@ -171,6 +171,7 @@ public class CardTests
         Assert.Equal(30, axis.SpeedMmPerSec, 1);
         Assert.Equal(MotionStatus.Homed, ((AxisState)card.Axes[1]).Status);
         card.AxisStop(0, 0);
+        WaitDone(card, 0);
         card.RefreshAxis(0);
         Assert.False(axis.IsMoving);
         Assert.Equal(Pos(card, 0), axis.PositionMm);

@@ -346,7 +346,7 @@ namespace Plugin.Motion.LorraLor.Drivers
             {
                 _logger?.Debug($"[LorraLor] 轴{axisNo} 急停");
                 var mask = 1 << axisNo;
-                var rtn = GTS.GT_Stop(_cardNo, mask, 1);
+                var rtn = GTS.GT_Stop(_cardNo, mask, (short)mask);
                 if (rtn == 0) ClearHomeTracking(axisNo);
                 return rtn;
             }
@@ -358,7 +358,7 @@ namespace Plugin.Motion.LorraLor.Drivers
             if (!_initialized) return -1;
             _logger?.Warn("[LorraLor] 全卡急停");
             var mask = (1 << AxisCount) - 1;
-            var rtn = GTS.GT_Stop(_cardNo, mask, 1);
+            var rtn = GTS.GT_Stop(_cardNo, mask, (short)mask);
             if (rtn == 0) ClearHomeTrackingAll();
             return rtn;
         }
