@@ -2,7 +2,7 @@
  * 替身（stand-in）：固高 GTS 运动控制卡及其原生 SDK gts.dll。真实板卡与 SDK 不在本机。
  * 只导出 GoogolGtsCard 调用的 GT_ 函数，按其调用方式写成：
  *   卡 0~3，每卡 4 轴（轴号 1 起，掩码第 axis-1 位），一组 16 点数字 IO（输入回环自输出），
- *   4 路模拟量（ADC 回环自同号 DAC），坐标系 1、2（profile[0]/[1] = X/Y 轴号 + 1）。
+ *   4 路模拟量（ADC 回环自同号 DAC），坐标系 1、2（profile[轴号 - 1] = 维：1 = X，2 = Y，0 = 不参与）。
  *   运动匀速（脉冲/秒），平滑停止按最近设置的减速度减到 0，急停当场停下；读取时按单调时钟推算位置，不开线程。
  * 返回码：0 成功，1 卡未打开，2 卡号无效，3 轴号无效，5 参数无效（组、通道、坐标系、文件）。
  */
@@ -266,10 +266,16 @@ short GT_SetCrdPrm(short cardNo, short crdNo, TCrdPrm *crdPrm)
 {
     short rtn; Crd *k = crd(cardNo, crdNo, &rtn);
     if (!k) return rtn;
-    if (crdPrm->dimension != 2 || crdPrm->profile[0] == crdPrm->profile[1]) return 5;
-    for (int i = 0; i < 2; i++)
-        if (crdPrm->profile[i] < 1 || crdPrm->profile[i] > AXES) return 3;
-    k->ax[0] = crdPrm->profile[0] - 1; k->ax[1] = crdPrm->profile[1] - 1; k->dim = 2;
+    int ax[2] = { -1, -1 };
+    for (int i = 0; i < 8; i++) {
+        short d = crdPrm->profile[i];
+        if (d == 0) continue;
+        if (i >= AXES) return 3;
+        if (d < 0 || d > 2 || ax[d - 1] >= 0) return 5;
+        ax[d - 1] = i;
+    }
+    if (crdPrm->dimension != 2 || ax[0] < 0 || ax[1] < 0) return 5;
+    k->ax[0] = ax[0]; k->ax[1] = ax[1]; k->dim = 2;
     return 0;
 }
 

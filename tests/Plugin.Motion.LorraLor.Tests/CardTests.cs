@@ -180,22 +180,24 @@ public class CardTests
     [Fact]
     public void LineMove_and_ArcMove_follow_their_paths()
     {
+        // X = 轴 3，Y = 轴 2：坐标系不限于前两轴，也不限轴序
         var card = Open();
-        Assert.Equal(0, card.LineMove(1, new LineMoveRequest { Axes = [0, 1], TargetPositions = [5, 0], Velocity = Velocity }));
-        WaitDone(card, 0, 1);
-        Assert.Equal((5.0, 0.0), (Pos(card, 0), Pos(card, 1)));
+        Assert.Equal(0, card.LineMove(1, new LineMoveRequest { Axes = [3, 2], TargetPositions = [5, 0], Velocity = Velocity }));
+        WaitDone(card, 3, 2);
+        Assert.Equal((5.0, 0.0), (Pos(card, 3), Pos(card, 2)));
 
         // 圆心偏移 (-5, 0)：绕原点半径 5，顺时针到 (0, 5) 须走经 y < 0 的 3/4 圈
-        var arc = new ArcMoveRequest { AxisX = 0, AxisY = 1, EndX = 0, EndY = 5, CenterX = -5, CenterY = 0, Clockwise = true, Velocity = Velocity };
+        var arc = new ArcMoveRequest { AxisX = 3, AxisY = 2, EndX = 0, EndY = 5, CenterX = -5, CenterY = 0, Clockwise = true, Velocity = Velocity };
         Assert.Equal(0, card.ArcMove(2, arc));
         var lowestY = 0.0;
-        for (var deadline = DateTime.UtcNow.AddSeconds(3); Done(card, 1) == 0 && DateTime.UtcNow < deadline;)
-            lowestY = Math.Min(lowestY, Pos(card, 1));
-        WaitDone(card, 0, 1);
+        for (var deadline = DateTime.UtcNow.AddSeconds(3); Done(card, 2) == 0 && DateTime.UtcNow < deadline;)
+            lowestY = Math.Min(lowestY, Pos(card, 2));
+        WaitDone(card, 3, 2);
         Assert.True(lowestY < -4);
-        Assert.Equal((0.0, 5.0), (Pos(card, 0), Pos(card, 1)));
+        Assert.Equal((0.0, 5.0), (Pos(card, 3), Pos(card, 2)));
 
         Assert.Equal(-1, card.LineMove(1, new LineMoveRequest { Axes = [0], TargetPositions = [1], Velocity = Velocity }));
+        Assert.Equal(-1, card.LineMove(1, new LineMoveRequest { Axes = [0, 1, 2], TargetPositions = [1, 1, 1], Velocity = Velocity }));
     }
 
     [Fact]

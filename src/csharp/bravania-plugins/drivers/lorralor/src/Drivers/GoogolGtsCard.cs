@@ -368,8 +368,8 @@ namespace Plugin.Motion.LorraLor.Drivers
             if (!_initialized) return -1;
             var axes = request.Axes;
             var targetPositions = request.TargetPositions;
-            if (axes.Count != targetPositions.Count || axes.Count < 2)
-                return -1; // 至少两轴才能插补
+            if (axes.Count != targetPositions.Count || axes.Count != 2)
+                return -1; // 直线插补只支持两轴（GT_LnXY）
 
             try
             {
@@ -389,8 +389,8 @@ namespace Plugin.Motion.LorraLor.Drivers
                     setOriginFlag = 0,
                     originPos = new int[8]
                 };
-                crdPrm.profile[0] = (short)(axes[0] + 1);
-                crdPrm.profile[1] = (short)(axes[1] + 1);
+                crdPrm.profile[axes[0]] = 1; // profile 下标为轴号（0 起），值为维（1 = X，2 = Y）
+                crdPrm.profile[axes[1]] = 2;
 
                 var rtn = GTS.GT_SetCrdPrm(_cardNo, crdNo, ref crdPrm);
                 if (rtn != 0) { _logger?.Warn($"[LorraLor] GT_SetCrdPrm 失败: {rtn}"); return rtn; }
@@ -439,8 +439,8 @@ namespace Plugin.Motion.LorraLor.Drivers
                     setOriginFlag = 0,
                     originPos = new int[8]
                 };
-                crdPrm.profile[0] = (short)(request.AxisX + 1);
-                crdPrm.profile[1] = (short)(request.AxisY + 1);
+                crdPrm.profile[request.AxisX] = 1;
+                crdPrm.profile[request.AxisY] = 2;
 
                 var rtn = GTS.GT_SetCrdPrm(_cardNo, crdNo, ref crdPrm);
                 if (rtn != 0) { _logger?.Warn($"[LorraLor] GT_SetCrdPrm 失败: {rtn}"); return rtn; }
