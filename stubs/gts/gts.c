@@ -1,10 +1,10 @@
 /*
  * 替身（stand-in）：固高 GTS 运动控制卡及其原生 SDK gts.dll。真实板卡与 SDK 不在本机。
  * 只导出 GoogolGtsCard 调用的 GT_ 函数，按其调用方式写成：
- *   卡 0~3，每卡 4 轴（轴号 1 起，掩码第 axis-1 位），一组 16 点数字 IO（输入回环自输出），
+ *   卡 0~3，每卡 4 轴（轴号 1 起，掩码第 axis-1 位），通用数字 IO 各 16 点（输入回环自输出），
  *   4 路模拟量（ADC 回环自同号 DAC），坐标系 1、2（profile[轴号 - 1] = 维：1 = X，2 = Y，0 = 不参与）。
  *   运动匀速（脉冲/秒），平滑停止按最近设置的减速度减到 0，急停当场停下；读取时按单调时钟推算位置，不开线程。
- * 返回码：0 成功，1 卡未打开，2 卡号无效，3 轴号无效，5 参数无效（组、通道、坐标系、文件）。
+ * 返回码：0 成功，1 卡未打开，2 卡号无效，3 轴号无效，5 参数无效（IO 类型、位号、通道、坐标系、文件）。
  */
 #include <math.h>
 #include <stdio.h>
@@ -20,6 +20,7 @@ typedef struct { double acc, dec, smooth; } TJogPrm;
 typedef struct { double acc, dec, velStart; short smoothTime; } TTrapPrm;
 
 enum { IDLE, TRAP, JOG, HOME, CRD, STOP };
+enum { MC_GPI = 4, MC_GPO = 12 }; /* IO 类型：通用输入、通用输出 */
 
 /* 插补段：终点（脉冲）、圆心相对段起点的偏移、合成速度、方向（0 = 顺时针）、是否圆弧 */
 typedef struct { double x, y, cx, cy, vel; short dir, arc; } Seg;
@@ -217,20 +218,21 @@ short GT_GoHome(short cardNo, short axis)
 
 short GT_GetHomeStatus(short cardNo, short axis, short *status) { AXIS(cardNo, axis); *status = (short)a->homed; return 0; }
 
-/* ---- IO：数字量一组（type 0）16 点，输入回环自输出；模拟量 4 路，ADC 回环自同号 DAC ---- */
-short GT_GetDo(short cardNo, short doType, int *doValue)
+/* ---- IO：通用数字量各 16 点（位号 1~16 对应第 0~15 位），输入回环自输出；模拟量 4 路，ADC 回环自同号 DAC ---- */
+static short gp(short cardNo, int bad, int *value)
 {
-    short rtn; Card *c = checked(cardNo, doType != 0, &rtn);
-    if (c) *doValue = c->dout;
+    short rtn; Card *c = checked(cardNo, bad, &rtn);
+    if (c) *value = c->dout;
     return rtn;
 }
 
-short GT_GetDi(short cardNo, short diType, int *diValue) { return GT_GetDo(cardNo, diType, diValue); }
+short GT_GetDo(short cardNo, short doType, int *doValue) { return gp(cardNo, doType != MC_GPO, doValue); }
+short GT_GetDi(short cardNo, short diType, int *diValue) { return gp(cardNo, diType != MC_GPI, diValue); }
 
 short GT_SetDoBit(short cardNo, short doType, short bitNo, short value)
 {
-    short rtn; Card *c = checked(cardNo, doType != 0 || bitNo < 0 || bitNo >= 16, &rtn);
-    if (c) c->dout = value ? c->dout | 1 << bitNo : c->dout & ~(1 << bitNo);
+    short rtn; Card *c = checked(cardNo, doType != MC_GPO || bitNo < 1 || bitNo > 16, &rtn);
+    if (c) c->dout = value ? c->dout | 1 << (bitNo - 1) : c->dout & ~(1 << (bitNo - 1));
     return rtn;
 }
 

@@ -221,7 +221,6 @@ public class CardTests
         Assert.Equal(0, card.GetDi(5, out var input));
         Assert.Equal(0, card.GetDi(4, out var other));
         Assert.Equal((1, 1, 0), (output, input, other));
-        Assert.Equal(5, card.GetDi(16, out _));
     }
 
     [Fact]

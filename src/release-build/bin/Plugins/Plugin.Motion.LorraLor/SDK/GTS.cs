@@ -22,6 +22,10 @@ public static class GTS
     public const int STS_AXIS_HOME      = 0x10;
     public const int STS_AXIS_EMG       = 0x100;
 
+    // IO 类型（MC_ 系列）：通用输入、通用输出
+    public const short MC_GPI = 4;
+    public const short MC_GPO = 12;
+
     #region 设备管理
 
     [DllImport(DLL_NAME, CallingConvention = CallingConvention.StdCall)]

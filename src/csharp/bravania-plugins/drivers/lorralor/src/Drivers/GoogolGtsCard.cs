@@ -724,7 +724,7 @@ namespace Plugin.Motion.LorraLor.Drivers
             if (!_initialized) return -1;
             try
             {
-                var rtn = GTS.GT_GetDi(_cardNo, (short)(index / 16), out int diValue);
+                var rtn = GTS.GT_GetDi(_cardNo, GTS.MC_GPI, out int diValue);
                 status = (diValue >> (index % 16)) & 0x01;
                 return rtn;
             }
@@ -736,7 +736,7 @@ namespace Plugin.Motion.LorraLor.Drivers
             if (!_initialized) return -1;
             try
             {
-                return GTS.GT_SetDoBit(_cardNo, (short)(index / 16), (short)(index % 16), (short)value);
+                return GTS.GT_SetDoBit(_cardNo, GTS.MC_GPO, (short)(index % 16 + 1), (short)value); // 输出位号从 1 开始
             }
             catch { return -1; }
         }
@@ -747,7 +747,7 @@ namespace Plugin.Motion.LorraLor.Drivers
             if (!_initialized) return -1;
             try
             {
-                var rtn = GTS.GT_GetDo(_cardNo, (short)(index / 16), out int doValue);
+                var rtn = GTS.GT_GetDo(_cardNo, GTS.MC_GPO, out int doValue);
                 status = (doValue >> (index % 16)) & 0x01;
                 return rtn;
             }
