@@ -622,12 +622,12 @@ namespace Plugin.Motion.LorraLor.Drivers
         public MotionStatus NormalizeAxisStatus(int axisNo, int rawStatus)
         {
             var status = MotionStatus.None;
-            if ((rawStatus & 0x20) != 0) status |= MotionStatus.PositiveLimit;
-            if ((rawStatus & 0x40) != 0) status |= MotionStatus.NegativeLimit;
+            if ((rawStatus & GTS.STS_AXIS_PEL) != 0) status |= MotionStatus.PositiveLimit;
+            if ((rawStatus & GTS.STS_AXIS_MEL) != 0) status |= MotionStatus.NegativeLimit;
             if ((rawStatus & 0x10) != 0) status |= MotionStatus.FollowingError;
-            if ((rawStatus & 0x100) != 0) status |= MotionStatus.EStop;
-            if ((rawStatus & 0x02) != 0) status |= MotionStatus.ServoAlarm;
-            if ((rawStatus & 0x60) != 0) ClearHomeTracking(axisNo);
+            if ((rawStatus & GTS.STS_AXIS_EMG) != 0) status |= MotionStatus.EStop;
+            if ((rawStatus & GTS.STS_AXIS_ALARM) != 0) status |= MotionStatus.ServoAlarm;
+            if ((rawStatus & (GTS.STS_AXIS_PEL | GTS.STS_AXIS_MEL)) != 0) ClearHomeTracking(axisNo);
             if (IsHomed(axisNo)) status |= MotionStatus.Homed;
             return status;
         }
@@ -712,7 +712,7 @@ namespace Plugin.Motion.LorraLor.Drivers
             {
                 var axis = (short)(axisNo + 1);
                 var rtn = GTS.GT_GetSts(_cardNo, axis, out int sts);
-                status = (sts & 0x200) == 0 ? 0 : 1;
+                status = (sts & GTS.STS_AXIS_ENABLE) == 0 ? 0 : 1;
                 return rtn;
             }
             catch { return -1; }
@@ -896,7 +896,7 @@ namespace Plugin.Motion.LorraLor.Drivers
                 ClearHomeTracking(axisNo);
                 return false;
             }
-            if ((axisStatus & 0x60) != 0)
+            if ((axisStatus & (GTS.STS_AXIS_PEL | GTS.STS_AXIS_MEL)) != 0)
             {
                 ClearHomeTracking(axisNo);
                 return true;
