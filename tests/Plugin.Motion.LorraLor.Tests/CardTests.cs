@@ -221,6 +221,9 @@ public class CardTests
         Assert.Equal(0, card.GetDi(5, out var input));
         Assert.Equal(0, card.GetDi(4, out var other));
         Assert.Equal((1, 1, 0), (output, input, other));
+        Assert.Equal(5, card.SetDo(16, 1));
+        card.GetDo(0, out var first);
+        Assert.Equal(0, first);
     }
 
     [Fact]

@@ -736,7 +736,7 @@ namespace Plugin.Motion.LorraLor.Drivers
             if (!_initialized) return -1;
             try
             {
-                return GTS.GT_SetDoBit(_cardNo, GTS.MC_GPO, (short)(index % 16 + 1), (short)value); // 输出位号从 1 开始
+                return GTS.GT_SetDoBit(_cardNo, GTS.MC_GPO, (short)(index + 1), (short)value); // 输出位号从 1 开始
             }
             catch { return -1; }
         }
