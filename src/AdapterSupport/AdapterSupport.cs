@@ -1,4 +1,3 @@
-using BRAVANIA.Motion.AdapterSupport;
 using BRAVANIA.Motion.Abstractions;
 using BRAVANIA.Motion.Enums;
 using BRAVANIA.Motion.Models;

@@ -7,7 +7,6 @@ using BRAVANIA.Motion.AdapterSupport;
 using BRAVANIA.Motion.Enums;
 using BRAVANIA.Motion.Models;
 using BRAVANIA.Motion.Requests;
-using BRAVANIA.Plugin.Abstractions;
 using BRAVANIA.Plugin.SDK.Registration;
 using Plugin.Motion.LorraLor.SDK;
 

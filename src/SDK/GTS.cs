@@ -1,7 +1,4 @@
 using System.Runtime.InteropServices;
-using Plugin.Motion.LorraLor.Drivers;
-using BRAVANIA.Motion.Abstractions;
-using BRAVANIA.Motion.Enums;
 
 namespace Plugin.Motion.LorraLor.SDK;
 

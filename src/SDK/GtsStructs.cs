@@ -1,4 +1,3 @@
-using Plugin.Motion.LorraLor.SDK;
 using System.Runtime.InteropServices;
 
 namespace Plugin.Motion.LorraLor.SDK

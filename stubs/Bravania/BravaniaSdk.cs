@@ -17,12 +17,6 @@ namespace BRAVANIA.Core.Abstractions
     }
 }
 
-namespace BRAVANIA.Plugin.Abstractions
-{
-    // GoogolGtsCard 引用此命名空间，替身中无其他成员
-    internal static class NamespaceMarker { }
-}
-
 namespace BRAVANIA.Plugin.SDK.Registration
 {
     /// <summary>标记主机自动加载的模块。</summary>
