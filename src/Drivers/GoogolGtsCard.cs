@@ -600,7 +600,7 @@ namespace Plugin.Motion.LorraLor.Drivers
                 int sts = 0;
                 var rtn = GTS.GT_GetSts(_cardNo, axis, out sts);
                 // bit 10 = 0 表示已停止（返回 1），bit 10 = 1 表示正在运动中（返回 0）
-                status = (sts & 0x400) != 0 ? 0 : 1;
+                status = (sts & GTS.STS_AXIS_MOVING) != 0 ? 0 : 1;
                 return rtn;
             }
             catch { return -1; }
@@ -623,7 +623,7 @@ namespace Plugin.Motion.LorraLor.Drivers
             var status = MotionStatus.None;
             if ((rawStatus & GTS.STS_AXIS_PEL) != 0) status |= MotionStatus.PositiveLimit;
             if ((rawStatus & GTS.STS_AXIS_MEL) != 0) status |= MotionStatus.NegativeLimit;
-            if ((rawStatus & 0x10) != 0) status |= MotionStatus.FollowingError;
+            if ((rawStatus & GTS.STS_AXIS_FOLLOW_ERR) != 0) status |= MotionStatus.FollowingError;
             if ((rawStatus & GTS.STS_AXIS_EMG) != 0) status |= MotionStatus.EStop;
             if ((rawStatus & GTS.STS_AXIS_ALARM) != 0) status |= MotionStatus.ServoAlarm;
             if ((rawStatus & (GTS.STS_AXIS_PEL | GTS.STS_AXIS_MEL)) != 0) ClearHomeTracking(axisNo);

@@ -16,7 +16,7 @@ public static class GTS
     public const int STS_AXIS_ALARM     = 0x02;
     public const int STS_AXIS_PEL       = 0x20;
     public const int STS_AXIS_MEL       = 0x40;
-    public const int STS_AXIS_HOME      = 0x10;
+    public const int STS_AXIS_FOLLOW_ERR = 0x10;
     public const int STS_AXIS_EMG       = 0x100;
 
     // IO 类型（MC_ 系列）：通用输入、通用输出
