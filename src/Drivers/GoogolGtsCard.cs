@@ -115,8 +115,7 @@ namespace Plugin.Motion.LorraLor.Drivers
                 if (rtn != 0) { _logger?.Warn($"固高板卡复位失败: {rtn}"); }
 
                 // 读取控制卡总轴数
-                short cardTotalAxis = 0;
-                rtn = GTS.GT_GetAxisCount(_cardNo, out cardTotalAxis);
+                rtn = GTS.GT_GetAxisCount(_cardNo, out short cardTotalAxis);
                 if (rtn == 0 && cardTotalAxis > 0)
                 {
                     AxisCount = cardTotalAxis;
@@ -198,9 +197,7 @@ namespace Plugin.Motion.LorraLor.Drivers
                 _logger?.Debug($"[LorraLor] 轴{axisNo} 相对运动 -> {distance}mm");
 
                 // 获取当前位置
-                double curPos = 0;
-                int clk = 0;
-                GTS.GT_GetPrfPos(_cardNo, axis, out curPos, 1, out clk);
+                GTS.GT_GetPrfPos(_cardNo, axis, out double curPos, 1, out _);
                 var targetPulse = curPos + distance * PulseEquiv;
 
                 // 设置梯形运动（目标为当前位置加距离）
@@ -552,9 +549,7 @@ namespace Plugin.Motion.LorraLor.Drivers
                     var axis = (short)(axisNo + 1);
 
                     // 获取当前位置，计算绝对目标
-                    double curPos = 0;
-                    int clk = 0;
-                    GTS.GT_GetPrfPos(_cardNo, axis, out curPos, 1, out clk);
+                    GTS.GT_GetPrfPos(_cardNo, axis, out double curPos, 1, out _);
                     var targetPulse = curPos + targetPositions[i] * PulseEquiv;
 
                     // 设置轴为梯形运动模式
@@ -597,8 +592,7 @@ namespace Plugin.Motion.LorraLor.Drivers
             try
             {
                 var axis = (short)(axisNo + 1);
-                int sts = 0;
-                var rtn = GTS.GT_GetSts(_cardNo, axis, out sts);
+                var rtn = GTS.GT_GetSts(_cardNo, axis, out int sts);
                 // bit 10 = 0 表示已停止（返回 1），bit 10 = 1 表示正在运动中（返回 0）
                 status = (sts & GTS.STS_AXIS_MOVING) != 0 ? 0 : 1;
                 return rtn;
@@ -638,9 +632,7 @@ namespace Plugin.Motion.LorraLor.Drivers
             try
             {
                 var axis = (short)(axisNo + 1);
-                double actPos = 0;
-                int clock = 0;
-                var rtn = GTS.GT_GetEncPos(_cardNo, axis, out actPos, 1, out clock);
+                var rtn = GTS.GT_GetEncPos(_cardNo, axis, out double actPos, 1, out _);
                 pos = actPos / PulseEquiv;
                 return rtn;
             }
@@ -669,8 +661,8 @@ namespace Plugin.Motion.LorraLor.Drivers
             try
             {
                 var axis = (short)(axisNo + 1);
-                var rtn = GTS.GT_GetEncVel(_cardNo, axis, out double _speedPulse);
-                speed = _speedPulse / PulseEquiv;
+                var rtn = GTS.GT_GetEncVel(_cardNo, axis, out double speedPulse);
+                speed = speedPulse / PulseEquiv;
                 return rtn;
             }
             catch { return -1; }
@@ -759,9 +751,7 @@ namespace Plugin.Motion.LorraLor.Drivers
             if (!_initialized) return -1;
             try
             {
-                double rawVal = 0;
-                int clock = 0;
-                int rtn = GTS.GT_GetAdc(_cardNo, (short)channel, out rawVal, 1, out clock);
+                var rtn = GTS.GT_GetAdc(_cardNo, (short)channel, out double rawVal, 1, out _);
                 var cfg = channel < _adConfigs.Length ? _adConfigs[channel] : null;
                 value = AnalogScaler.RawToPhysical(rawVal, cfg);
                 return rtn;
@@ -821,8 +811,8 @@ namespace Plugin.Motion.LorraLor.Drivers
             try
             {
                 var axis = (short)(axisNo + 1);
-                var rtn = GTS.GT_GetPrfPos(_cardNo, axis, out double _prfPulse, 1, out int _);
-                position = _prfPulse / PulseEquiv;
+                var rtn = GTS.GT_GetPrfPos(_cardNo, axis, out double prfPulse, 1, out _);
+                position = prfPulse / PulseEquiv;
                 return rtn;
             }
             catch { return -1; }

@@ -178,8 +178,7 @@ public static class GTS
 
     public static short GT_GetSts(short cardNo, short axis, out int status)
     {
-        int tmp;
-        return GT_GetSts(cardNo, axis, out status, 1, out tmp);
+        return GT_GetSts(cardNo, axis, out status, 1, out _);
     }
 
     #endregion
